@@ -151,9 +151,16 @@ namespace SegmentedContextBuffer.Extensions
                     // Read messages
                     for (int m = 0; m < messageCount; m++)
                     {
-                        // Only the type byte is read here; message bodies are not read, so with a
-                        // nonzero count the following fields go out of alignment.
-                        byte typeId = reader.ReadByte();   // read but ignored
+                        // The type id names the message class, whose Deserialize reads its body.
+                        MessageBase message = (MessageTypes)reader.ReadByte() switch
+                        {
+                            MessageTypes.Chat => new ChatMessage(MessageRoles.None, string.Empty),
+                            MessageTypes.Binary => new BinaryMessage(MessageRoles.None, []),
+                            MessageTypes.Image => new ImageMessage(MessageRoles.None, [], null),
+                            var typeId => throw new InvalidDataException($"Unknown message type: {typeId}")
+                        };
+                        message.Deserialize(reader);
+                        messages.Add(message);
                     }
 
                     // Create segment of appropriate type

@@ -48,7 +48,7 @@ namespace SegmentedContextBuffer.Segments
             int separatorLength = _messages.Count > 0 ? 1 : 0;
 
             // Oversized appends are rejected and nothing is evicted, unlike a rolling segment.
-            if (_charCount + newMessageLength + separatorLength > MaxChars)
+            if (Length + separatorLength + newMessageLength > MaxChars)
                 throw new SegmentAccessException(Name, "Appending would exceed MaxChars limit.");
 
             _messages.Add(message);
@@ -74,7 +74,7 @@ namespace SegmentedContextBuffer.Segments
                 int messageLength = message.Length;
                 int separatorLength = _messages.Count > 0 ? 1 : 0;
 
-                if (_charCount + messageLength + separatorLength > MaxChars)
+                if (Length + separatorLength + messageLength > MaxChars)
                     throw new SegmentAccessException(Name, "Replace content exceeds MaxChars.");
 
                 _messages.Add(message);
@@ -97,7 +97,7 @@ namespace SegmentedContextBuffer.Segments
 
                 // Stops silently at the first message that would overflow; everything after it is
                 // dropped even if it would have fit.
-                if (_charCount + messageLength + separatorLength > MaxChars)
+                if (Length + separatorLength + messageLength > MaxChars)
                     break;
 
                 _messages.Add(message);

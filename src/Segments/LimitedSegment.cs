@@ -45,7 +45,7 @@ namespace SegmentedContextBuffer.Segments
             int separatorLength = _messages.Count > 0 ? 1 : 0;
 
             // An append that would overflow is rejected rather than evicting older messages.
-            if (_charCount + newMessageLength + separatorLength > MaxChars)
+            if (Length + separatorLength + newMessageLength > MaxChars)
                 throw new SegmentAccessException(Name, "Appending would exceed MaxChars limit.");
 
             _messages.Add(message);
@@ -71,7 +71,7 @@ namespace SegmentedContextBuffer.Segments
                 int messageLength = message.Length;
                 int separatorLength = _messages.Count > 0 ? 1 : 0;
 
-                if (_charCount + messageLength + separatorLength > MaxChars)
+                if (Length + separatorLength + messageLength > MaxChars)
                     throw new SegmentAccessException(Name, "Replace content exceeds MaxChars.");
 
                 _messages.Add(message);
@@ -93,7 +93,7 @@ namespace SegmentedContextBuffer.Segments
                 int separatorLength = _messages.Count > 0 ? 1 : 0;
 
                 // Keeps the leading messages that fit and silently drops the rest in order.
-                if (_charCount + messageLength + separatorLength > MaxChars)
+                if (Length + separatorLength + messageLength > MaxChars)
                     break;
 
                 _messages.Add(message);
