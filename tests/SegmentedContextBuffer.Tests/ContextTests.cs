@@ -17,6 +17,16 @@ namespace SegmentedContextBuffer.Tests
             _ => new LimitedSegment(name, maxChars)
         };
 
+        private static T Add<T>(ContextBuffer buffer, T segment, int priority, bool required, params string[] texts)
+            where T : SegmentBase
+        {
+            segment.Priority = priority;
+            segment.Required = required;
+            foreach (string text in texts) segment.Append(Chat(text));
+            buffer.AddSegment(segment);
+            return segment;
+        }
+
         private static string Texts(SegmentBase segment) =>
             string.Join(",", segment.GetMessages().Select(m => ((ChatMessage)m).Text));
 
@@ -110,16 +120,9 @@ namespace SegmentedContextBuffer.Tests
         public void PlainTextPutsRequiredFirstThenPriorityAndPads()
         {
             ContextBuffer buffer = new ContextBuffer { CharsPerToken = 4, TokenCacheBlockSize = 8 };
-            FixedSegment low = new FixedSegment("low", 100) { Priority = 1 };
-            low.Append(Chat("first"));
-            low.Append(Chat("second"));
-            FixedSegment high = new FixedSegment("high", 100) { Priority = 9, Required = true };
-            high.Append(Chat("req"));
-            FixedSegment mid = new FixedSegment("mid", 100) { Priority = 3 };
-            mid.Append(Chat("mid"));
-            buffer.AddSegment(mid);
-            buffer.AddSegment(low);
-            buffer.AddSegment(high);
+            Add(buffer, new FixedSegment("mid", 100), 3, false, "mid");
+            Add(buffer, new FixedSegment("low", 100), 1, false, "first", "second");
+            Add(buffer, new FixedSegment("high", 100), 9, true, "req");
 
             string expected = "#high\nreq\n#low\nfirst\nsecond\n#mid\nmid\n".Replace("\n", Environment.NewLine);
             Assert.Equal(expected, buffer.GenerateContextPlainText(new TestFormatter(), applyTokenPadding: false));
@@ -137,9 +140,7 @@ namespace SegmentedContextBuffer.Tests
         public void PaddingIsOffWhenASettingIsZero(int blockSize, int charsPerToken)
         {
             ContextBuffer buffer = new ContextBuffer { TokenCacheBlockSize = blockSize, CharsPerToken = charsPerToken };
-            FixedSegment segment = new FixedSegment("s", 100);
-            segment.Append(Chat("text"));
-            buffer.AddSegment(segment);
+            Add(buffer, new FixedSegment("s", 100), 5, false, "text");
 
             Assert.Equal(buffer.GenerateContextPlainText(new TestFormatter(), false), buffer.GenerateContextPlainText(new TestFormatter(), true));
         }
@@ -148,19 +149,10 @@ namespace SegmentedContextBuffer.Tests
         public void PlainTextSkipsOptionalTrimsRequiredAndDropsRequiredThatCannotTrim()
         {
             ContextBuffer buffer = new ContextBuffer { MaxChars = 12 };
-            FixedSegment trimmed = new FixedSegment("trimmed", 100) { Required = true, Priority = 1 };
-            trimmed.Append(Chat("old-old"));
-            trimmed.Append(Chat("newer"));
-            LimitedSegment untrimmable = new LimitedSegment("untrimmable", 100) { Required = true, Priority = 2 };
-            untrimmable.Append(Chat("more than fits"));
-            FixedSegment optional = new FixedSegment("optional", 100) { Priority = 3 };
-            optional.Append(Chat("too long to fit"));
-            FixedSegment small = new FixedSegment("small", 100) { Priority = 4 };
-            small.Append(Chat("fits"));
-            buffer.AddSegment(optional);
-            buffer.AddSegment(small);
-            buffer.AddSegment(untrimmable);
-            buffer.AddSegment(trimmed);
+            Add(buffer, new FixedSegment("optional", 100), 3, false, "too long to fit");
+            Add(buffer, new FixedSegment("small", 100), 4, false, "fits");
+            LimitedSegment untrimmable = Add(buffer, new LimitedSegment("untrimmable", 100), 2, true, "more than fits");
+            FixedSegment trimmed = Add(buffer, new FixedSegment("trimmed", 100), 1, true, "old-old", "newer");
 
             string text = buffer.GenerateContextPlainText(new TestFormatter(), false);
 
@@ -173,15 +165,9 @@ namespace SegmentedContextBuffer.Tests
         public void PayloadFollowsRenderOrderAndSkipsNullBlocks()
         {
             ContextBuffer buffer = new ContextBuffer();
-            FixedSegment optional = new FixedSegment("optional", 100) { Priority = 1 };
-            optional.Append(Chat("b"));
-            FixedSegment required = new FixedSegment("required", 100) { Priority = 5, Required = true };
-            required.Append(Chat("a"));
-            FixedSegment empty = new FixedSegment("empty", 100) { Priority = 0 };
-            empty.Append(Chat("never"));
-            buffer.AddSegment(optional);
-            buffer.AddSegment(empty);
-            buffer.AddSegment(required);
+            Add(buffer, new FixedSegment("optional", 100), 1, false, "b");
+            Add(buffer, new FixedSegment("empty", 100), 0, false, "never");
+            Add(buffer, new FixedSegment("required", 100), 5, true, "a");
 
             Assert.Equal(new object[] { "a", "b" }, buffer.GenerateContextPayload(new TestFormatter()));
         }

@@ -32,7 +32,7 @@ namespace SegmentedContextBuffer.Tests
         [InlineData("{\"n\": 7, \"s\": \"x\"}", 7, "x")]
         [InlineData("{}", null, null)]
         [InlineData("{\"n\": \"7\", \"s\": 1}", null, null)]
-        public void ReadsOptionalJsonProperties(string json, int? number, string text)
+        public void ReadsOptionalJsonProperties(string json, int? number, string? text)
         {
             JsonElement element = JsonDocument.Parse(json).RootElement;
 
