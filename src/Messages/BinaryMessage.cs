@@ -45,9 +45,10 @@ namespace SegmentedContextBuffer.Messages
             // empty string rather than null.
             WriteString(writer, SourceFileName ?? string.Empty);
             WriteString(writer, MimeType);
-            // The length prefix lets Deserialize read back exactly the payload bytes.
-            writer.Write(Data.Length);
-            writer.Write(Data);
+            // The length prefix lets Deserialize read back exactly the payload bytes; a null
+            // payload is written as an empty one.
+            writer.Write(Data?.Length ?? 0);
+            writer.Write(Data ?? []);
         }
 
         public override void Deserialize(BinaryReader reader)

@@ -11,11 +11,11 @@ namespace SegmentedContextBuffer.Utility
         public static int? GetIntOrNull(this JsonElement element, string propertyName)
         {
             if (element.TryGetProperty(propertyName, out var property) &&
-                property.ValueKind == JsonValueKind.Number)
+                property.ValueKind == JsonValueKind.Number &&
+                property.TryGetInt32(out int value))
             {
-                // GetInt32 still throws when the number has a fraction or lies outside the int
-                // range.
-                return property.GetInt32();
+                // A number with a fraction or outside the int range comes back as null.
+                return value;
             }
             return null;
         }

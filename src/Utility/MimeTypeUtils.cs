@@ -38,7 +38,7 @@ namespace SegmentedContextBuffer.Utility
                 ".gif" => "image/gif",
                 ".bmp" => "image/bmp",
                 ".webp" => "image/webp",
-                ".tiff" => "image/tiff",
+                ".tif" or ".tiff" => "image/tiff",
                 _ => "application/octet-stream"
             };
         }
