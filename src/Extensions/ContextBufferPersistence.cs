@@ -61,7 +61,7 @@ namespace SegmentedContextBuffer.Extensions
                     // back to int.
                     writer.Write((uint)segment.MaxChars);
                     // Access flags fit in one byte; defined bits go up to 8.
-                    writer.Write(((byte)segment.Access));          // Flags → write as byte
+                    writer.Write((byte)segment.Access);          // Flags → write as byte
                     // Only 0 to 255 survive the cast; higher or negative priorities are stored
                     // modulo 256.
                     writer.Write((byte)segment.Priority);
@@ -105,7 +105,7 @@ namespace SegmentedContextBuffer.Extensions
             using (BinaryReader reader = new BinaryReader(stream, Encoding.UTF8, leaveOpen: false))
             {
                 // Verify magic header
-                string magic = Encoding.ASCII.GetString(reader.ReadBytes(6));
+                string magic = Encoding.ASCII.GetString(reader.ReadBytes(MAGIC.Length));
 
                 // A short file gives fewer than 6 bytes here, so it fails this check rather than
                 // throwing end of stream.
