@@ -55,8 +55,8 @@ namespace SegmentedContextBuffer.Messages
         {
             base.Deserialize(reader);
             // The field order must match Serialize: file name, MIME type, length, then data.
-            SourceFileName = ReadString(reader, 262144);
-            MimeType = ReadString(reader, 262144);
+            SourceFileName = ReadString(reader, MESSAGE_MAXLEN);
+            MimeType = ReadString(reader, MESSAGE_MAXLEN);
             int length = reader.ReadInt32();
             // ReadBytes can return fewer bytes than requested when the stream ends early.
             Data = reader.ReadBytes(length);

@@ -12,7 +12,7 @@ namespace SegmentedContextBuffer.Messages
         /// <summary>
         /// Upper bound on a length prefix accepted by ReadString; 256 * 1024 = 262144 bytes.
         /// </summary>
-        private const int MESSAGE_MAXLEN = 256 * 1024;  // 256 KiB UTF-8 text (tool results, bash output, etc)
+        protected const int MESSAGE_MAXLEN = 256 * 1024;  // 256 KiB UTF-8 text (tool results, bash output, etc)
 
 
         /// <summary>
